@@ -1,0 +1,123 @@
+using System.Windows.Forms;
+using XrMapLib;
+using Microsoft.Win32;
+
+namespace GardaLia
+{
+    class XrHelperClass
+    {
+        /// <summary>
+        /// 在 XrHelperClass 类中定义公共的静态方法
+        /// </summary>
+        public static void FillLayerName(AxXrMapLib.AxXr Xr, ListBox lb)
+        {
+            lb.BeginUpdate();
+            lb.Items.Clear();
+            int iLyrCount = Xr.Layers.Count;
+            for (int i = iLyrCount - 1; i >= 0; i--) // 从上到下，从后往前
+                lb.Items.Add(Xr.Layers.GetLayerName(i));
+            lb.EndUpdate();
+        }
+
+        public static ValueList GetAttributeValueList(IAttributeRow row, FieldSet fs)
+        {
+            ValueList vl = new ValueListClass();
+            int iFieldCount = fs.FieldCount;
+            for (int i = 0; i < iFieldCount; i++)
+            {
+                string strValue = row.GetValueAsString(i); // 都当做字符串
+                vl.AddValueByString(strValue);
+            }
+            return vl;
+        }
+        public static FieldSetDefine GetFieldSetDefine(FieldSet fs)
+        {
+            FieldSetDefine fsd = new FieldSetDefineClass();
+            int iFieldCount = fs.FieldCount;
+            for (int i = 0; i < iFieldCount; i++)
+            {
+                string strName = fs.GetFieldName(i);
+                XrFieldTypeEnum iType = fs.GetFieldType(i);
+                int iWidth = fs.GetFieldWidth(i);
+                int iDecimal = fs.GetFieldDecimal(i);
+
+                if (iType == XrFieldTypeEnum.XrFieldTypeString)
+                    fsd.AddStringField(strName, iWidth);
+                else if (iType == XrFieldTypeEnum.XrFieldTypeDouble ||
+                    iType == XrFieldTypeEnum.XrFieldTypeFloat)
+                    fsd.AddFloatField(strName, iWidth, iDecimal);
+                else if (iType == XrFieldTypeEnum.XrFieldTypeLong ||
+                    iType == XrFieldTypeEnum.XrFieldTypeShort ||
+                    iType == XrFieldTypeEnum.XrFieldTypeChar)
+                    fsd.AddIntegerField(strName, iWidth);
+            }
+            return fsd;
+        }
+
+        /// <summary>
+        /// 在ComboBox 中填充矢量图层的名称。
+        /// </summary>
+        public static void FillLayerName(AxXrMapLib.AxXr Xr, ComboBox cb,
+            bool bPointType, bool bPolylineType, bool bPolygonType)
+        {
+            int iLyrCount = Xr.Layers.Count;
+            for (int i = 0; i < iLyrCount; i++)
+            {
+                string strLyr = Xr.Layers.GetLayerName(i);
+                ShapeMapLayer lyr = Xr.Layers.GetLayerAsShapeMap(strLyr);
+                if (lyr == null)
+                    continue;
+                if ((bPointType && lyr.ShapeType == XrShapeTypeEnum.XrShapePoint) ||
+                    (bPolylineType && lyr.ShapeType == XrShapeTypeEnum.XrShapePolyline) ||
+                    (bPolygonType && lyr.ShapeType == XrShapeTypeEnum.XrShapePolygon))
+                    cb.Items.Add(strLyr);
+            }
+        }
+
+        public static void FillLayerName(AxXrMapLib.AxXr Xr, ComboBox cb)
+        {
+            cb.BeginUpdate();
+            cb.Items.Clear();
+            int iLyrCount = Xr.Layers.Count;
+            for (int i = iLyrCount - 1; i >= 0; i--)
+                cb.Items.Add(Xr.Layers.GetLayerName(i));
+
+            cb.EndUpdate();
+        }
+        public static void FillLabelList(AxXrMapLib.AxXr Xr, string LayerName, ListBox lb)
+        {
+            lb.BeginUpdate();
+            lb.Items.Clear();
+            LabelIterator it = Xr.Labels.ResetIterator(LayerName);
+            XrMapLib.Label l = null;
+            while ((l = Xr.Labels.NextIterator(it)) != null)
+                lb.Items.Add(l.ExpressionString);
+            lb.EndUpdate();
+        }
+        public static bool FillFieldName(AxXrMapLib.AxXr Xr, string LayerName, ComboBox cb, bool bOnlyNumber)
+        {
+            cb.BeginUpdate();
+            cb.Items.Clear();
+            ShapeMapLayer lyr = Xr.Layers.GetLayerAsShapeMap(LayerName);
+            if (lyr == null)
+            {
+                cb.EndUpdate();
+                return false;
+            }
+            AttributeTable a = lyr.AttributeTable;
+            int iFieldCount = a.FieldSet.FieldCount;
+            for (int i = 0; i < iFieldCount; i++)
+            {
+                if (bOnlyNumber)
+                {
+                    if (a.FieldSet.GetFieldType(i) != XrFieldTypeEnum.XrFieldTypeString) // 数字型
+                        cb.Items.Add(a.FieldSet.GetFieldName(i));
+                }
+                else
+                    cb.Items.Add(a.FieldSet.GetFieldName(i));
+            }
+            cb.EndUpdate();
+            return true;
+        }
+    }
+}
