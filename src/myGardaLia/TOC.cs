@@ -285,8 +285,8 @@ namespace GardaLia
             Rectangle inner = new Rectangle(e.Bounds.Left + 18 + 16 + 2, e.Bounds.Top + (_itemheigh_ - imgBack_.Height) / 2, imgBack_.Width, imgBack_.Height);
             e.Graphics.DrawImage(imgBack_, inner);
             Rectangle target = new Rectangle(inner.Left + 3, inner.Top + 3, inner.Width - 9, inner.Height - 9);
-            Brush b = new SolidBrush(Color.FromArgb(ML.FillSymbol.Alpha, ColorTranslator.FromOle(ML.FillSymbol.Color)));
-            Pen p = new Pen(Color.FromArgb(ML.LineSymbol.Alpha, ColorTranslator.FromOle(ML.LineSymbol.Color)), (float)(ML.LineSymbol.Width));
+            Brush b = new SolidBrush(Color.FromArgb(ML.FillSymbol.Alpha, ColorTranslator.FromOle((int)ML.FillSymbol.Color)));
+            Pen p = new Pen(Color.FromArgb(ML.LineSymbol.Alpha, ColorTranslator.FromOle((int)ML.LineSymbol.Color)), (float)(ML.LineSymbol.Width));
             if (ML.LineSymbol.Style == XrMapLib.XrLineStyleEnum.XrLineStyleSolid)
             {
                 p.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;

@@ -1,0 +1,56 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using AxXrMapLib;
+namespace GardaLia
+{
+    public class frmLoadLayers : Form
+    {
+        public delegate void ListBoxAddItemDelegate(string Item);
+        public ListBoxAddItemDelegate ListBoxAddItemDelegateFunction;
+
+        void listBoxAddItemDelegateFunction(string Item)
+        {
+            listBox_.Items.Add(Item);
+            listBox_.TopIndex = listBox_.Items.Count - 1;
+        }
+
+        public delegate void ListBoxUpdateLastItemDelegate(string Item);
+        public ListBoxUpdateLastItemDelegate ListBoxUpdateLastItemDelegateFunction;
+
+        void listBoxUpdateLastItemDelegateFunction(string Item)
+        {
+            listBox_.Items[listBox_.Items.Count - 1] = Item;
+        }
+
+        internal ListBox listBox_ = new ListBox();
+        AxXr Xr_;
+        string FileName_;
+        TOC toc_;
+        public frmLoadLayers(AxXr Xr, string FileName, TOC toc)
+        {
+            Xr_ = Xr;
+            FileName_ = FileName;
+            toc_ = toc;
+            ListBoxAddItemDelegateFunction = listBoxAddItemDelegateFunction;
+            ListBoxUpdateLastItemDelegateFunction = listBoxUpdateLastItemDelegateFunction;
+            Text = "Loading " + FileName;
+            StartPosition = FormStartPosition.CenterParent;
+            listBox_.Dock = DockStyle.Fill;
+            Controls.Add(listBox_);
+        }
+
+        // Loads on a worker thread, which reports through Invoke, and closes when the load returns.
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            Thread loader = new Thread(() =>
+            {
+                bool bLoaded = new XrLayerDefineIO().LoadFromFile(Xr_, FileName_, this, listBox_, toc_);
+                BeginInvoke(new MethodInvoker(() => DialogResult = bLoaded ? DialogResult.OK : DialogResult.Abort));
+            });
+            loader.IsBackground = true;
+            loader.Start();
+        }
+    }
+}
