@@ -47,10 +47,20 @@ namespace GardaLia
             Thread loader = new Thread(() =>
             {
                 bool bLoaded = new XrLayerDefineIO().LoadFromFile(Xr_, FileName_, this, listBox_, toc_);
-                BeginInvoke(new MethodInvoker(() => DialogResult = bLoaded ? DialogResult.OK : DialogResult.Abort));
+                BeginInvoke(new Action<bool>(LoadDone), bLoaded);
             });
             loader.IsBackground = true;
             loader.Start();
+        }
+
+        // Hands the loaded point images on to the TOC, which draws them, and closes.
+        void LoadDone(bool bLoaded)
+        {
+            for (int i = 0; i < Xr_.Layers.Count; i++)
+            {
+                toc_.NotifyNodeImageSymbol(Xr_.Layers.GetLayerName(i));
+            }
+            DialogResult = bLoaded ? DialogResult.OK : DialogResult.Abort;
         }
     }
 }

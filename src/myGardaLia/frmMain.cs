@@ -39,18 +39,9 @@ namespace GardaLia
             dlg.Filter = LayerDefinitionFilter;
             if (dlg.ShowDialog(this) == DialogResult.OK)
             {
-                OpenLayerDefinition(dlg.FileName);
+                new frmLoadLayers(Xr_, dlg.FileName, toc_).ShowDialog(this);
+                Xr_.Refresh();
             }
-        }
-
-        internal void OpenLayerDefinition(string FileName)
-        {
-            new frmLoadLayers(Xr_, FileName, toc_).ShowDialog(this);
-            for (int i = 0; i < Xr_.Layers.Count; i++)
-            {
-                toc_.NotifyNodeImageSymbol(Xr_.Layers.GetLayerName(i));
-            }
-            Xr_.Refresh();
         }
 
         void OnSaveLayerDefinition(object sender, EventArgs e)

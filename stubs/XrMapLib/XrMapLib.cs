@@ -280,7 +280,7 @@ namespace XrMapLib
         public LabelIterator ResetIterator(string layerName) { return new LabelIterator(labels_.FindAll(l => l.LayerName == layerName)); }
 
         // The next label, or null at the end.
-        public Label NextIterator(LabelIterator it) { return it.Labels.Count > 0 ? it.Labels.Dequeue() : null; }
+        public Label NextIterator(LabelIterator it) { return it.Pending.Count > 0 ? it.Pending.Dequeue() : null; }
 
         public void AddLabel(string layerName, string expressionString) { labels_.Add(new Label(layerName, expressionString)); }
 
@@ -295,9 +295,9 @@ namespace XrMapLib
 
     public class LabelIterator
     {
-        internal readonly Queue<Label> Labels;
+        internal readonly Queue<Label> Pending;
 
-        internal LabelIterator(List<Label> labels) { Labels = new Queue<Label>(labels); }
+        internal LabelIterator(List<Label> labels) { Pending = new Queue<Label>(labels); }
     }
 
     public class Label

@@ -77,6 +77,7 @@ namespace GardaLia.Tests
 
                 Assert.Equal(new[] { "parcels", "towns" }, loaded.toc_.Nodes.Cast<TreeNode>().Select(n => n.Text));
                 Assert.Equal("[NAME]", loaded.toc_.Nodes[1].Nodes[0].Text);
+                Assert.Equal(12, ((TOCItemTag)loaded.toc_.Nodes[1].Tag).Bitmap.Width);
                 Assert.Equal(4, load.listBox_.Items.Count);
                 Assert.All(load.listBox_.Items.Cast<string>(), line => Assert.EndsWith(" - OK", line));
 
