@@ -27,6 +27,7 @@ namespace GardaLia
         AxXr Xr_;
         string FileName_;
         TOC toc_;
+        bool bLoading_ = true;
         public frmLoadLayers(AxXr Xr, string FileName, TOC toc)
         {
             Xr_ = Xr;
@@ -40,7 +41,8 @@ namespace GardaLia
             Controls.Add(listBox_);
         }
 
-        // Loads on a worker thread, which reports through Invoke, and closes when the load returns.
+        // Loads on a worker thread, which reports through Invoke, and closes when the load returns;
+        // until then a close is refused, as the worker still reports through this form.
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
@@ -53,9 +55,19 @@ namespace GardaLia
             loader.Start();
         }
 
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            if (bLoading_)
+            {
+                e.Cancel = true;
+            }
+            base.OnFormClosing(e);
+        }
+
         // Hands the loaded point images on to the TOC, which draws them, and closes.
         void LoadDone(bool bLoaded)
         {
+            bLoading_ = false;
             for (int i = 0; i < Xr_.Layers.Count; i++)
             {
                 toc_.NotifyNodeImageSymbol(Xr_.Layers.GetLayerName(i));

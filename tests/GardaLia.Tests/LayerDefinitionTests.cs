@@ -53,6 +53,8 @@ namespace GardaLia.Tests
             {
                 loaded.Show();
                 frmLoadLayers load = new frmLoadLayers(loaded.Xr_, file, loaded.toc_);
+                // The user closes the dialog at once: it stays until the load returns.
+                load.Shown += (sender, e) => load.Close();
                 Assert.Equal(DialogResult.OK, load.ShowDialog());
 
                 AxXrMapLib.AxXr xr = loaded.Xr_;
