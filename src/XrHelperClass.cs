@@ -67,9 +67,9 @@ namespace GardaLia
                 ShapeMapLayer lyr = Xr.Layers.GetLayerAsShapeMap(strLyr);
                 if (lyr == null)
                     continue;
-                if ((bPointType && lyr.ShapeType == XrShapeTypeEnum.XrShapePoint) ||
-                    (bPolylineType && lyr.ShapeType == XrShapeTypeEnum.XrShapePolyline) ||
-                    (bPolygonType && lyr.ShapeType == XrShapeTypeEnum.XrShapePolygon))
+                if ((bPointType && lyr.ShapeType == XrShapeTypeEnum.XrShapeTypePoint) ||
+                    (bPolylineType && lyr.ShapeType == XrShapeTypeEnum.XrShapeTypeLine) ||
+                    (bPolygonType && lyr.ShapeType == XrShapeTypeEnum.XrShapeTypePolygon))
                     cb.Items.Add(strLyr);
             }
         }

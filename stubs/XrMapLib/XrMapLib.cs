@@ -47,10 +47,7 @@ namespace XrMapLib
     {
         XrShapeTypePoint = 1,
         XrShapeTypeLine = 3,
-        XrShapeTypePolygon = 5,
-        XrShapePoint = XrShapeTypePoint,
-        XrShapePolyline = XrShapeTypeLine,
-        XrShapePolygon = XrShapeTypePolygon
+        XrShapeTypePolygon = 5
     }
 
     public enum XrLineStyleEnum { XrLineStyleSolid, XrLineStyleDot, XrLineStyleDash, XrLineStyleDashDot, XrLineStyleDashDotDot }
