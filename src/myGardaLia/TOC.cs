@@ -220,9 +220,8 @@ namespace GardaLia
             {
                 return;
             }
-            int _itemheigh_ = ItemHeight;
             string LayerName = e.Node.Text;
-            XrMapLib.ShapeMapLayer ML = Xr_.Layers.GetLayerAsShapeMap(LayerName) as XrMapLib.ShapeMapLayer;
+            XrMapLib.ShapeMapLayer ML = Xr_.Layers.GetLayerAsShapeMap(LayerName);
             if (ML == null)
             {
                 MessageBox.Show("ML is NULL! LayerName: " + LayerName);
@@ -232,61 +231,61 @@ namespace GardaLia
             {
                 if (Nodes[0] == e.Node)
                 {
-                    e.Graphics.DrawImage(imgPlusUp_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgPlusUp_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
                 else if (Nodes[Nodes.Count - 1] == e.Node)
                 {
-                    e.Graphics.DrawImage(imgPlusDown_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgPlusDown_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
                 else
                 {
-                    e.Graphics.DrawImage(imgPlusMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgPlusMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
             }
             else if (e.Node.IsExpanded == true && e.Node.GetNodeCount(false) > 0)
             {
                 if (Nodes[0] == e.Node)
                 {
-                    e.Graphics.DrawImage(imgMinusUp_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgMinusUp_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
                 else if (Nodes[Nodes.Count - 1] == e.Node)
                 {
-                    e.Graphics.DrawImage(imgMinusDown_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgMinusDown_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
                 else
                 {
-                    e.Graphics.DrawImage(imgMinusMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgMinusMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
             }
             else
             {
                 if (Nodes[0] == e.Node)
                 {
-                    e.Graphics.DrawImage(imgUp_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgUp_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
                 else if (Nodes[Nodes.Count - 1] == e.Node)
                 {
-                    e.Graphics.DrawImage(imgDown_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgDown_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
                 else
                 {
-                    e.Graphics.DrawImage(imgMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (_itemheigh_ - 20) / 2, 20, 20);
+                    e.Graphics.DrawImage(imgMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
             }
             XrMapLib.Visiblility _vis_ = Xr_.Layers.GetVisibility(LayerName);
             if (_vis_.InnerVisible == true)
             {
-                e.Graphics.DrawImage(imgChecked_, e.Bounds.Left + 16 + 2, e.Bounds.Top + (_itemheigh_ - 16) / 2, 16, 16);
+                e.Graphics.DrawImage(imgChecked_, e.Bounds.Left + 16 + 2, e.Bounds.Top + (ItemHeight - 16) / 2, 16, 16);
             }
             else
             {
-                e.Graphics.DrawImage(imgUnchecked_, e.Bounds.Left + 16 + 2, e.Bounds.Top + (_itemheigh_ - 16) / 2, 16, 16);
+                e.Graphics.DrawImage(imgUnchecked_, e.Bounds.Left + 16 + 2, e.Bounds.Top + (ItemHeight - 16) / 2, 16, 16);
             }
-            Rectangle inner = new Rectangle(e.Bounds.Left + 18 + 16 + 2, e.Bounds.Top + (_itemheigh_ - imgBack_.Height) / 2, imgBack_.Width, imgBack_.Height);
+            Rectangle inner = new Rectangle(e.Bounds.Left + 18 + 16 + 2, e.Bounds.Top + (ItemHeight - imgBack_.Height) / 2, imgBack_.Width, imgBack_.Height);
             e.Graphics.DrawImage(imgBack_, inner);
             Rectangle target = new Rectangle(inner.Left + 3, inner.Top + 3, inner.Width - 9, inner.Height - 9);
             Brush b = new SolidBrush(Color.FromArgb(ML.FillSymbol.Alpha, ColorTranslator.FromOle((int)ML.FillSymbol.Color)));
-            Pen p = new Pen(Color.FromArgb(ML.LineSymbol.Alpha, ColorTranslator.FromOle((int)ML.LineSymbol.Color)), (float)(ML.LineSymbol.Width));
+            Pen p = new Pen(Color.FromArgb(ML.LineSymbol.Alpha, ColorTranslator.FromOle((int)ML.LineSymbol.Color)), ML.LineSymbol.Width);
             if (ML.LineSymbol.Style == XrMapLib.XrLineStyleEnum.XrLineStyleSolid)
             {
                 p.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
@@ -320,7 +319,7 @@ namespace GardaLia
                 else
                 {
                     TOCItemTag oTag = e.Node.Tag as TOCItemTag;
-                    Bitmap bmp = oTag.Bitmap as Bitmap;
+                    Bitmap bmp = oTag.Bitmap;
                     if (bmp != null)
                     {
                         int left = (int)(target.Left + (target.Width - bmp.Width) / 2.0);
@@ -340,19 +339,19 @@ namespace GardaLia
             }
             if (e.Node.IsSelected)
             {
-                SizeF size = e.Graphics.MeasureString(LayerName, Font, new PointF(e.Bounds.Left + 18 + 16 + 2 + 16 + 2 + 16 + 6, e.Bounds.Top + _itemheigh_ / 2), sf_);
+                SizeF size = e.Graphics.MeasureString(LayerName, Font, new PointF(e.Bounds.Left + 18 + 16 + 2 + 16 + 2 + 16 + 6, e.Bounds.Top + ItemHeight / 2), sf_);
                 e.Graphics.FillRectangle(SystemBrushes.Highlight, e.Bounds.Left + 18 + 16 + 2 + 16 + 2 + 16 + 6, e.Bounds.Top + 1, size.Width, size.Height);
-                e.Graphics.DrawString(LayerName, Font, SystemBrushes.HighlightText, e.Bounds.Left + 18 + 16 + 2 + 16 + 2 + 16 + 6, e.Bounds.Top + _itemheigh_ / 2, sf_);
+                e.Graphics.DrawString(LayerName, Font, SystemBrushes.HighlightText, e.Bounds.Left + 18 + 16 + 2 + 16 + 2 + 16 + 6, e.Bounds.Top + ItemHeight / 2, sf_);
             }
             else
             {
-                e.Graphics.DrawString(LayerName, Font, SystemBrushes.ControlText, e.Bounds.Left + 18 + 16 + 2 + 16 + 2 + 16 + 6, e.Bounds.Top + _itemheigh_ / 2, sf_);
+                e.Graphics.DrawString(LayerName, Font, SystemBrushes.ControlText, e.Bounds.Left + 18 + 16 + 2 + 16 + 2 + 16 + 6, e.Bounds.Top + ItemHeight / 2, sf_);
             }
         }
         protected override void OnDrawNode(DrawTreeNodeEventArgs e)
         {
             e.Graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-            bool bLayerNode = (e.Node.Parent == null) ? true : false;
+            bool bLayerNode = e.Node.Parent == null;
             e.Graphics.FillRectangle(Brushes.White, e.Bounds);
             if (bLayerNode)
             {//Layer Node
