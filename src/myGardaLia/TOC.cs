@@ -174,7 +174,7 @@ namespace GardaLia
         void DrawLabelItem(DrawTreeNodeEventArgs e)
         {
             string LabelExpressionString = e.Node.Text;
-            Font _font_ = new Font(Font.FontFamily, 8);
+            Font labelFont = new Font(Font.FontFamily, 8);
             if (e.Node.Parent != Nodes[Nodes.Count - 1])
             {
                 e.Graphics.DrawImage(imgNoneMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
@@ -198,13 +198,13 @@ namespace GardaLia
             }
             if (e.Node.IsSelected)
             {
-                SizeF size = e.Graphics.MeasureString(LabelExpressionString, _font_, new PointF(e.Bounds.Left + 10 + 20 + 16 + 3, e.Bounds.Top + ItemHeight / 2), sf_);
+                SizeF size = e.Graphics.MeasureString(LabelExpressionString, labelFont, new PointF(e.Bounds.Left + 10 + 20 + 16 + 3, e.Bounds.Top + ItemHeight / 2), sf_);
                 e.Graphics.FillRectangle(SystemBrushes.Highlight, e.Bounds.Left + 10 + 20 + 16 + 3, e.Bounds.Top + 2, size.Width, size.Height);
-                e.Graphics.DrawString(LabelExpressionString, _font_, SystemBrushes.HighlightText, e.Bounds.Left + 10 + 20 + 16 + 3, e.Bounds.Top + ItemHeight / 2, sf_);
+                e.Graphics.DrawString(LabelExpressionString, labelFont, SystemBrushes.HighlightText, e.Bounds.Left + 10 + 20 + 16 + 3, e.Bounds.Top + ItemHeight / 2, sf_);
             }
             else
             {
-                e.Graphics.DrawString(LabelExpressionString, _font_, SystemBrushes.GrayText, e.Bounds.Left + 10 + 20 + 16 + 3, e.Bounds.Top + ItemHeight / 2, sf_);
+                e.Graphics.DrawString(LabelExpressionString, labelFont, SystemBrushes.GrayText, e.Bounds.Left + 10 + 20 + 16 + 3, e.Bounds.Top + ItemHeight / 2, sf_);
             }
         }
 
@@ -272,8 +272,8 @@ namespace GardaLia
                     e.Graphics.DrawImage(imgMiddle_, e.Bounds.Left + 2, e.Bounds.Top + (ItemHeight - 20) / 2, 20, 20);
                 }
             }
-            XrMapLib.Visiblility _vis_ = Xr_.Layers.GetVisibility(LayerName);
-            if (_vis_.InnerVisible == true)
+            XrMapLib.Visiblility layerVisibility = Xr_.Layers.GetVisibility(LayerName);
+            if (layerVisibility.InnerVisible == true)
             {
                 e.Graphics.DrawImage(imgChecked_, e.Bounds.Left + 16 + 2, e.Bounds.Top + (ItemHeight - 16) / 2, 16, 16);
             }
@@ -410,26 +410,26 @@ namespace GardaLia
             if (drgevent.Data.GetDataPresent(DataFormats.StringFormat))
             {
                 /* retrieve the dropped string */
-                string xString = drgevent.Data.GetData(DataFormats.Text).ToString();
+                string sourceLayerName = drgevent.Data.GetData(DataFormats.Text).ToString();
                 Point targetPoint = this.PointToClient(Control.MousePosition);
                 TreeNode targetNode = GetNodeAt(targetPoint.X, targetPoint.Y);
-                TreeNode sourceNode = Nodes.Find(xString, false)[0];
+                TreeNode sourceNode = Nodes.Find(sourceLayerName, false)[0];
                 if (targetNode != null)
                 {
                     if (sourceNode == targetNode || sourceNode == targetNode.Parent)
                     {
                         return;
                     }
-                    string str;
+                    string targetLayerName;
                     if (targetNode.Parent == null)
                     {
-                        str = targetNode.Text;
+                        targetLayerName = targetNode.Text;
                     }
                     else
                     {
-                        str = targetNode.Parent.Text;
+                        targetLayerName = targetNode.Parent.Text;
                     }
-                    Xr_.Layers.MoveLayer(xString, str, false);
+                    Xr_.Layers.MoveLayer(sourceLayerName, targetLayerName, false);
                     Nodes.Remove(sourceNode);
                     int i = Nodes.IndexOf(targetNode.Parent == null ? targetNode : targetNode.Parent);
                     Nodes.Insert(i, sourceNode);
@@ -545,8 +545,8 @@ namespace GardaLia
                         Rectangle trans = new Rectangle(36, treenode.Bounds.Top, 20, 20);
                         if (trans.Contains(viewPoint.X, viewPoint.Y))
                         {
-                            string ln = treenode.Text;
-                            frmVectorMapSymbolProperty oVectorMapSymbolDlg = new frmVectorMapSymbolProperty(Xr_, ln, this);
+                            string layername = treenode.Text;
+                            frmVectorMapSymbolProperty oVectorMapSymbolDlg = new frmVectorMapSymbolProperty(Xr_, layername, this);
                             if (oVectorMapSymbolDlg.IsValid)
                                 oVectorMapSymbolDlg.ShowDialog();
                         }
