@@ -6,9 +6,6 @@ namespace GardaLia
 {
     class XrHelperClass
     {
-        /// <summary>
-        /// 在 XrHelperClass 类中定义公共的静态方法
-        /// </summary>
         public static void FillLayerName(AxXrMapLib.AxXr Xr, ListBox lb)
         {
             lb.BeginUpdate();
@@ -89,9 +86,9 @@ namespace GardaLia
             lb.BeginUpdate();
             lb.Items.Clear();
             LabelIterator it = Xr.Labels.ResetIterator(LayerName);
-            XrMapLib.Label l = null;
-            while ((l = Xr.Labels.NextIterator(it)) != null)
-                lb.Items.Add(l.ExpressionString);
+            XrMapLib.Label label = null;
+            while ((label = Xr.Labels.NextIterator(it)) != null)
+                lb.Items.Add(label.ExpressionString);
             lb.EndUpdate();
         }
         public static bool FillFieldName(AxXrMapLib.AxXr Xr, string LayerName, ComboBox cb, bool bOnlyNumber)
@@ -104,17 +101,17 @@ namespace GardaLia
                 cb.EndUpdate();
                 return false;
             }
-            AttributeTable a = lyr.AttributeTable;
-            int iFieldCount = a.FieldSet.FieldCount;
+            AttributeTable attributeTable = lyr.AttributeTable;
+            int iFieldCount = attributeTable.FieldSet.FieldCount;
             for (int i = 0; i < iFieldCount; i++)
             {
                 if (bOnlyNumber)
                 {
-                    if (a.FieldSet.GetFieldType(i) != XrFieldTypeEnum.XrFieldTypeString) // 数字型
-                        cb.Items.Add(a.FieldSet.GetFieldName(i));
+                    if (attributeTable.FieldSet.GetFieldType(i) != XrFieldTypeEnum.XrFieldTypeString) // 数字型
+                        cb.Items.Add(attributeTable.FieldSet.GetFieldName(i));
                 }
                 else
-                    cb.Items.Add(a.FieldSet.GetFieldName(i));
+                    cb.Items.Add(attributeTable.FieldSet.GetFieldName(i));
             }
             cb.EndUpdate();
             return true;
